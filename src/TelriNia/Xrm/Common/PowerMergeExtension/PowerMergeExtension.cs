@@ -1,0 +1,447 @@
+#pragma warning disable CS1591
+
+namespace TelriNia.Xrm.Common.PowerMergeExtension
+{
+	
+	
+	/// <summary>
+	/// Holds the attribute logical names used to read and write records; each name is fetched by
+	/// numeric index on every access, not cached.
+	/// </summary>
+	public class EntityHelper
+	{
+		
+		public EntityHelper()
+		{
+		}
+		
+		public static string EntityName
+		{
+			get
+			{
+				// Same index as SystemViewsHelper.fn_State_Code, so both helpers always resolve
+				// the same name.
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(2028);
+			}
+		}
+		
+		public static string Primary_Id
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12664);
+			}
+		}
+		
+		public static string fn_First_Name
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(9189);
+			}
+		}
+		
+		public static string fn_Last_Name
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(9208);
+			}
+		}
+		
+		public static string fn_Email
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(9162);
+			}
+		}
+		
+		public static string fn_AccountName
+		{
+			get
+			{
+				// Same index as SystemViewsHelper.fn_Name, so this and the view name field always
+				// resolve the same string.
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(1970);
+			}
+		}
+		
+		public static string fn_CompanyName
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(9225);
+			}
+		}
+		
+		public static string fn_ParentAccountName
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12683);
+			}
+		}
+		
+		public static string fn_Parent_Customer
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(11344);
+			}
+		}
+		
+		public static string fn_State_Code
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(2105);
+			}
+		}
+	}
+	
+	/// <summary>
+	/// SDK-side record shape; Parent_Customer keeps the EntityReference, which MergeModel flattens
+	/// to EntRefrence.
+	/// </summary>
+	public class EntityRecord
+	{
+		
+		public EntityRecord()
+		{
+		}
+		
+		public System.Guid Primary_Id { get; set; }
+		
+		public string First_Name { get; set; }
+		
+		public string Last_Name { get; set; }
+		
+		public string Email { get; set; }
+		
+		public string AccountName { get; set; }
+		
+		public string CompanyName { get; set; }
+		
+		public string State_Code { get; set; }
+		
+		public global::Microsoft.Xrm.Sdk.EntityReference Parent_Customer { get; set; }
+		
+		/// <summary>
+		/// Holds raw attribute values as objects; MergeModel carries them as KeyValuePairs with
+		/// string values.
+		/// </summary>
+		public global::System.Collections.Generic.List<global::System.Collections.Generic.KeyValuePair<string, object>> attributeCollection { get; set; }
+	}
+	
+	public class AttributeMetaInfo
+	{
+		
+		public AttributeMetaInfo()
+		{
+		}
+		
+		public string attributename { get; set; }
+		
+		/// <summary>
+		/// Nullable because a type code may be absent for an attribute.
+		/// </summary>
+		public global::System.Nullable<global::Microsoft.Xrm.Sdk.Metadata.AttributeTypeCode> attributetype { get; set; }
+	}
+	
+	/// <summary>
+	/// Wire payload for a merge. Only members marked DataMember are serialized, so a new property
+	/// needs the attribute to travel.
+	/// </summary>
+	[global::System.Runtime.Serialization.DataContractAttribute()]
+	public class MergeModel
+	{
+		
+		public MergeModel()
+		{
+		}
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public System.Guid Primary_Id { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string First_Name { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Last_Name { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Email { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string CompanyName { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string AccountName { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string State_Code { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public EntRefrence Parent_Customer { get; set; }
+		
+		/// <summary>
+		/// Carries the entity logical name explicitly, since the payload has no Entity object to
+		/// take it from.
+		/// </summary>
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string EntityName { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public global::System.Collections.Generic.List<KeyValuePairs> attributeCollection { get; set; }
+	}
+	
+	/// <summary>
+	/// Serializable form of an entity reference; Id is a string so the contract does not depend on
+	/// Guid formatting.
+	/// </summary>
+	[global::System.Runtime.Serialization.DataContractAttribute()]
+	public class EntRefrence
+	{
+		
+		public EntRefrence()
+		{
+		}
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Id { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string LogicalName { get; set; }
+	}
+	
+	/// <summary>
+	/// One attribute in the merge payload. Value is already text; EntityRefrence is set when the
+	/// attribute is a lookup.
+	/// </summary>
+	[global::System.Runtime.Serialization.DataContractAttribute()]
+	public class KeyValuePairs
+	{
+		
+		public KeyValuePairs()
+		{
+		}
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Key { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Value { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Type { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public EntRefrence EntityRefrence { get; set; }
+	}
+	
+	public class SystemViewsHelper
+	{
+		
+		public SystemViewsHelper()
+		{
+		}
+		
+		public static string EntityName
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12724);
+			}
+		}
+		
+		public static string Primary_Id
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12745);
+			}
+		}
+		
+		public static string fn_Fetch_XML
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12770);
+			}
+		}
+		
+		public static string fn_Name
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(1970);
+			}
+		}
+		
+		public static string fn_Query_Type
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12787);
+			}
+		}
+		
+		public static string fn_Returned_Type_Code
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(12806);
+			}
+		}
+		
+		public static string fn_State_Code
+		{
+			get
+			{
+				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(2105);
+			}
+		}
+	}
+	
+	public class SystemViewsRecord
+	{
+		
+		public SystemViewsRecord()
+		{
+		}
+		
+		public System.Guid Primary_Id { get; set; }
+		
+		public string Name { get; set; }
+		
+		public string Fetch_XML { get; set; }
+		
+		public string Query_Type { get; set; }
+	}
+	
+	public class UtilityFunction
+	{
+		
+		public UtilityFunction()
+		{
+		}
+		
+		/// <summary>
+		/// Returns display text for an attribute value, or null when the value is null. Formatted
+		/// text from the entity wins, except for Money and int, which use their raw value so
+		/// numbers are not returned in formatted form. Throws if pstrEntity is null and the value
+		/// is neither Money nor int.
+		/// </summary>
+		public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, global::Microsoft.Xrm.Sdk.Entity pstrEntity)
+		{
+			string strReturnStringValue = null;
+			if ((pobjAttributeValue != null))
+			{
+				global::System.Type pobjValueType = pobjAttributeValue.GetType();
+				if ((pobjValueType != typeof(global::Microsoft.Xrm.Sdk.Money)))
+				{
+					if ((pobjValueType != typeof(int)))
+					{
+						// FirstOrDefault on KeyValuePair gives a default pair with a null Value
+						// when the name is absent, which the next check treats as no formatted
+						// value.
+						global::System.Collections.Generic.KeyValuePair<string, string> formattedRecord = global::System.Linq.Enumerable.FirstOrDefault<global::System.Collections.Generic.KeyValuePair<string, string>>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, string>>(pstrEntity.FormattedValues, formattedValue => formattedValue.Key == pstrAttributeName));
+						// Blank formatted text is ignored so the raw value is used instead of an
+						// empty string.
+						if ((string.IsNullOrWhiteSpace(formattedRecord.Value) != true))
+						{
+							strReturnStringValue = formattedRecord.Value;
+						}
+					}
+				}
+				if ((strReturnStringValue == null))
+				{
+					string _temp;
+					// Primitive types such as string, int, decimal, DateTime and bool take this
+					// branch; only class types like the SDK wrappers fall through. Because int is
+					// primitive, the int case further down is never reached.
+					if ((System.Convert.GetTypeCode(pobjAttributeValue) != System.TypeCode.Object))
+					{
+						_temp = System.Convert.ToString(pobjAttributeValue);
+					}
+					else
+					{
+						if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.EntityReference)))
+						{
+							// Uses the reference's Name, so the result is null when the reference
+							// has no name set.
+							_temp = ((global::Microsoft.Xrm.Sdk.EntityReference)(pobjAttributeValue)).Name;
+						}
+						else
+						{
+							if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.Money)))
+							{
+								_temp = System.Convert.ToString(((global::Microsoft.Xrm.Sdk.Money)(pobjAttributeValue)).Value);
+							}
+							else
+							{
+								if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.OptionSetValue)))
+								{
+									_temp = System.Convert.ToString(((global::Microsoft.Xrm.Sdk.OptionSetValue)(pobjAttributeValue)).Value);
+								}
+								else
+								{
+									if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.AliasedValue)))
+									{
+										// Throws if the aliased value itself is null.
+										_temp = ((global::Microsoft.Xrm.Sdk.AliasedValue)(pobjAttributeValue)).Value.ToString();
+									}
+									else
+									{
+										if ((pobjValueType == typeof(int)))
+										{
+											_temp = System.Convert.ToString(((int)(pobjAttributeValue)));
+										}
+										else
+										{
+											_temp = pobjAttributeValue.ToString();
+										}
+									}
+								}
+							}
+						}
+					}
+					strReturnStringValue = _temp;
+				}
+			}
+			return strReturnStringValue;
+		}
+	}
+}
+
+namespace A
+{
+	
+	/// <summary>
+	/// 32-bit FNV-1a hash. Null returns 0; an empty string returns the offset basis 2166136261.
+	/// </summary>
+	internal sealed class StringHash
+	{
+		
+		#region Statics
+		
+		[global::System.Diagnostics.DebuggerStepThroughAttribute()]
+		internal static uint Compute(string text)
+		{
+			uint h = default(uint);
+			if ((text != null))
+			{
+				h = 2166136261u;
+				for (int i = 0; (i < text.Length); i = (i + 1))
+				{
+					// XOR then multiply by the FNV prime; uint arithmetic wraps modulo 2^32
+					// because the code is unchecked by default.
+					h = ((text[i] ^ h) * 16777619u);
+				}
+			}
+			return h;
+		}
+		#endregion
+	}
+}
