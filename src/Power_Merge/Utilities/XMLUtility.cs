@@ -184,7 +184,7 @@ namespace Power_Merge.Utilities
                                         if (condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute) != null && condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value) != null)
                                         {
                                             var attributeName = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute).Value;
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode))
+                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
                                             {
                                                 isStateCondExists = true;
                                                 // This break leaves only the inner loop. The outer
@@ -205,7 +205,7 @@ namespace Power_Merge.Utilities
                                         if (condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute) != null && condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value) != null)
                                         {
                                             var attributeName = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute).Value;
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode))
+                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
                                             {
                                                 isStateCondExists = true;
                                                 break;
@@ -227,7 +227,7 @@ namespace Power_Merge.Utilities
                             foreach (var filter in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter))
                             {
                                 var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode));
+                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
                                 updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
                                 updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
                                 filter.Add(updateFetchCond);
@@ -245,7 +245,7 @@ namespace Power_Merge.Utilities
                         var innerFilters = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter);
                         innerFilters.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Type, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.And));
                         var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode));
+                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
                         updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
                         updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
                         innerFilters.Add(updateFetchCond);
@@ -297,7 +297,7 @@ namespace Power_Merge.Utilities
                                             var attValue = condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value).Value;
                                             var conditionOperator = condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator).Value;
 
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode))
+                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
                                             {
                                                 // isConditionExist is set for any state condition,
                                                 // active or not. When it is set, no further
@@ -327,7 +327,7 @@ namespace Power_Merge.Utilities
                                             // only the attribute and the value were tested above.
                                             var conditionOperator = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator).Value;
 
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode))
+                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
                                             {
                                                 if ((conditionOperator == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal && attributeValue.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_0)) ||
                                                     (conditionOperator == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_NotEqual && attributeValue.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_1)))
@@ -354,7 +354,7 @@ namespace Power_Merge.Utilities
                             foreach (var filter in entity.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter))
                             {
                                 var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode));
+                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
                                 updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
                                 updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
                                 filter.Add(updateFetchCond);
@@ -370,7 +370,7 @@ namespace Power_Merge.Utilities
                         var innerFilters = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter);
                         innerFilters.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Type, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.And));
                         var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_StateCode));
+                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
                         updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
                         updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
                         innerFilters.Add(updateFetchCond);

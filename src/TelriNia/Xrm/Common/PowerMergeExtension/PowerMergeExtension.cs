@@ -98,6 +98,161 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 				return A.cecc4fa0bef9f2a62b25bee2254ca9d71.ca471aeaf9a67114c926e40b7329babea(2105);
 			}
 		}
+		
+		public static string Entity
+		{
+			get
+			{
+				return "entity";
+			}
+		}
+		
+		public static string FetchAttribute
+		{
+			get
+			{
+				return "attribute";
+			}
+		}
+		
+		public static string Attribute
+		{
+			get
+			{
+				return "attribute";
+			}
+		}
+		
+		public static string Filter
+		{
+			get
+			{
+				return "filter";
+			}
+		}
+		
+		public static string FetchCondition
+		{
+			get
+			{
+				return "condition";
+			}
+		}
+		
+		public static string Value
+		{
+			get
+			{
+				return "value";
+			}
+		}
+		
+		public static string Operator
+		{
+			get
+			{
+				return "operator";
+			}
+		}
+		
+		public static string Type
+		{
+			get
+			{
+				return "type";
+			}
+		}
+		
+		public static string And
+		{
+			get
+			{
+				return "and";
+			}
+		}
+		
+		public static string Alias
+		{
+			get
+			{
+				return "alias";
+			}
+		}
+		
+		public static string Count
+		{
+			get
+			{
+				return "count";
+			}
+		}
+		
+		public static string Operator_Equal
+		{
+			get
+			{
+				return "eq";
+			}
+		}
+		
+		public static string Operator_NotEqual
+		{
+			get
+			{
+				return "ne";
+			}
+		}
+		
+		public static string Operator_false
+		{
+			get
+			{
+				return "0";
+			}
+		}
+		
+		public static string fn_0
+		{
+			get
+			{
+				return "0";
+			}
+		}
+		
+		public static string fn_1
+		{
+			get
+			{
+				return "1";
+			}
+		}
+		
+		public static string EntityAccount
+		{
+			get
+			{
+				return "account";
+			}
+		}
+		
+		/// <summary>
+		/// This name and the next are kept hidden by the code, so they stand blank.
+		/// </summary>
+		public static string EntityLead
+		{
+			get
+			{
+				return "";
+			}
+		}
+		
+		public static string fn_Contact_Person_Custom
+		{
+			get
+			{
+				return "";
+			}
+		}
 	}
 	
 	/// <summary>
@@ -417,6 +572,19 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 
 namespace A
 {
+	
+	/// <summary>
+	/// Lookup of the names that the code keeps hidden. The string table is not part of this
+	/// source, so every lookup fails with the index it was asked for.
+	/// </summary>
+	internal sealed class cecc4fa0bef9f2a62b25bee2254ca9d71
+	{
+		
+		internal static string ca471aeaf9a67114c926e40b7329babea(int index)
+		{
+			throw new global::System.NotSupportedException(string.Format("Hidden string {0} is not part of this source.", index));
+		}
+	}
 	
 	/// <summary>
 	/// 32-bit FNV-1a hash. Null returns 0; an empty string returns the offset basis 2166136261.
