@@ -228,7 +228,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                 // A payload starting with the "PowerMerge" prefix is not JSON as a whole. The
                 // prefix is cut off (10 characters) and the rest is deserialized. Any other
                 // payload is deserialized whole and dispatched on MethodName.
-                if (queryParametersJsonString.StartsWith("PowerMerge"))
+                if (queryParametersJsonString.StartsWith("PowerMerge") && !queryParametersJsonString.StartsWith("PowerMergeNew"))
                 {
                     string sParameters = queryParametersJsonString.Substring(10);
                     var Parameters = DeSerialize(sParameters);
@@ -270,7 +270,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                 }
                 else if (queryParametersJsonString.StartsWith("PowerMergeNew"))
                 {
-                    string sParameters = queryParametersJsonString.Substring(14);
+                    string sParameters = queryParametersJsonString.Substring(13);
                     var Parameters = DeSerialize(sParameters);
 
                     int PageNumber = 1;
@@ -877,7 +877,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
             try
             {
                 OrganizationRequest _oReq = new OrganizationRequest();
-                _oReq.RequestName = "RetrieveEntityRequest";
+                _oReq.RequestName = "RetrieveEntity";
                 _oReq["EntityFilters"] = EntityFilters.Attributes;
                 _oReq["LogicalName"] = EntityName.ToLower();
                 _oReq["MetadataId"] = Guid.Empty;
