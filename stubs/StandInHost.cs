@@ -3,6 +3,7 @@
 // that New_RegistrationUrl points at. Send does the host's part: it hands a payload to the
 // extension with the organization's service provider and service.
 using System;
+using System.Linq;
 using FakeXrmEasy.Abstractions;
 using FakeXrmEasy.Abstractions.Enums;
 using FakeXrmEasy.Abstractions.FakeMessageExecutors;
@@ -70,11 +71,7 @@ public sealed class StandInHost : IDisposable
 		primaryId.SetSealedPropertyValue("IsValidForUpdate", false);
 		AttributeMetadata stateCode = Attribute(new StateAttributeMetadata(), "statecode");
 		stateCode.SetSealedPropertyValue("IsValidForUpdate", false);
-		AttributeMetadata[] all = new AttributeMetadata[attributes.Length + 2];
-		all[0] = primaryId;
-		all[1] = stateCode;
-		attributes.CopyTo(all, 2);
-		metadata.SetAttributeCollection(all);
+		metadata.SetAttributeCollection(new[] { primaryId, stateCode }.Concat(attributes));
 		return metadata;
 	}
 

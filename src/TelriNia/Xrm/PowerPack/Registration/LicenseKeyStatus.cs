@@ -28,8 +28,7 @@ namespace TelriNia.Xrm.PowerPack.Registration
 
 			string cloudKey = CloudCallGetLicenseKey();
 			if (string.IsNullOrEmpty(cloudKey)) return;
-			Entity stored = GetSetting(_configEntityInfo.NameFieldValue);
-			string storedKey = stored == null ? null : stored.GetAttributeValue<string>(_configEntityInfo.ValueField);
+			string storedKey = GetSettingValue(_configEntityInfo.NameFieldValue);
 			if (string.IsNullOrEmpty(storedKey)) SaveLicenseKey(cloudKey);
 			CurrentRegistrationConfirmed = string.IsNullOrEmpty(storedKey) || storedKey == cloudKey;
 		}
@@ -42,8 +41,7 @@ namespace TelriNia.Xrm.PowerPack.Registration
 		/// </summary>
 		public string CloudCallGetLicenseKey()
 		{
-			Entity urlSetting = GetSetting("New_RegistrationUrl");
-			string url = urlSetting == null ? null : urlSetting.GetAttributeValue<string>(_configEntityInfo.ValueField);
+			string url = GetSettingValue("New_RegistrationUrl");
 			if (string.IsNullOrWhiteSpace(url)) return null;
 
 			ChannelFactory<IRegister> factory = new ChannelFactory<IRegister>(new BasicHttpBinding(), new EndpointAddress(url));
@@ -87,6 +85,12 @@ namespace TelriNia.Xrm.PowerPack.Registration
 			QueryExpression query = new QueryExpression(_configEntityInfo.EntityName) { ColumnSet = new ColumnSet(_configEntityInfo.ValueField) };
 			query.Criteria.AddCondition(_configEntityInfo.NameField, ConditionOperator.Equal, name);
 			return _service.RetrieveMultiple(query).Entities.FirstOrDefault();
+		}
+
+		string GetSettingValue(string name)
+		{
+			Entity setting = GetSetting(name);
+			return setting == null ? null : setting.GetAttributeValue<string>(_configEntityInfo.ValueField);
 		}
 	}
 }
