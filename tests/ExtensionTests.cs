@@ -97,6 +97,46 @@ public class ExtensionTests
 		Assert.Equal(new[] { "statecode", "eq", "0" }, new[] { (string)condition.Attribute("attribute"), (string)condition.Attribute("operator"), (string)condition.Attribute("value") });
 	}
 
+	[Fact]
+	public void GetRecordsCountForNextPrev_KeepsAnOrViewToActiveRecords()
+	{
+		using StandInHost host = new StandInHost();
+		IOrganizationService service = host.Organization.GetOrganizationService();
+		foreach (int state in new[] { 0, 1 })
+		{
+			Entity contact = new Entity("contact");
+			contact["lastname"] = "Smith";
+			contact.Id = service.Create(contact);
+			contact["statecode"] = new OptionSetValue(state);
+			service.Update(contact);
+		}
+		string view = "<fetch><entity name='contact'><attribute name='lastname'/><filter type='or'><condition attribute='lastname' operator='eq' value='Smith'/><condition attribute='firstname' operator='eq' value='Ann'/></filter></entity></fetch>";
+
+		JsonElement reply = JsonDocument.Parse(host.Send("{\"MethodName\":\"GetRecordsCountForNextPrev\",\"EntityName\":\"contact\",\"FetchXML\":\"" + view + "\"}")).RootElement;
+
+		Entity found = Assert.Single(service.RetrieveMultiple(new FetchExpression(reply.GetProperty("FetchXml").GetString())).Entities);
+		Assert.Equal(0, service.Retrieve("contact", found.Id, new ColumnSet("statecode")).GetAttributeValue<OptionSetValue>("statecode").Value);
+	}
+
+	[Fact]
+	public void PowerMergeNew_CountsThroughItsOwnBranch()
+	{
+		using StandInHost host = new StandInHost();
+
+		Assert.Contains("Hidden string 2105", Assert.ThrowsAny<Exception>(() => host.Send("PowerMergeNew{\"EntityName\":\"contact\",\"FetchXML\":\"" + ContactView + "\",\"IsEmailChecked\":true}")).Message);
+	}
+
+	[Fact]
+	public void PowerMerge_PreviousPageRecordsStayWithTheirRequest()
+	{
+		using StandInHost host = new StandInHost();
+		Record.Exception(() => host.Send("PowerMerge{\"EntityName\":\"contact\",\"FetchXML\":\"" + ContactView + "\",\"PreviousPageRecords\":[{\"Primary_Id\":\"" + Guid.NewGuid() + "\",\"EntityName\":\"contact\"}]}"));
+
+		JsonElement reply = JsonDocument.Parse(host.Send("{\"MethodName\":\"GetRecordsCountForNextPrev\",\"EntityName\":\"contact\",\"FetchXML\":\"" + ContactView + "\"}")).RootElement;
+
+		Assert.Equal(0, reply.GetProperty("PrevPageRecords").GetArrayLength());
+	}
+
 	[Theory]
 	[InlineData("Info", true)]
 	[InlineData(null, false)]

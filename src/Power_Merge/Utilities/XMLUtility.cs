@@ -15,9 +15,10 @@ namespace Power_Merge.Utilities
         /// <returns>Fetch Xml</returns>
         public static string AddPaggingInformation(string fetchXML, int pageNumber, int pageSize, string entityname, string cookie, bool IsEmailChecked, bool IsFirstNameChecked, bool IsLastNameChecked, bool IsAccountNameChecked, List<TelriNia.Xrm.Common.PowerMergeExtension.AttributeMetaInfo> attributes, int mergeOption)
         {
-            // The document is parsed before CheckForActiveCondition runs, so the rewritten string
-            // that call produces does not reach this document. A parse failure here is thrown
-            // unwrapped because it happens outside the try block.
+            // The returned flag is always false, because CheckForActiveCondition never sets it.
+            // The document is parsed from the string that call rewrites. A parse failure here is
+            // thrown unwrapped because it happens outside the try block.
+            bool isCondAdd = CheckForActiveCondition(ref fetchXML);
             XDocument document = XDocument.Parse(fetchXML);
             // XAttribute.Add throws if the root already has a "column" attribute, so the incoming
             // fetch XML must not carry one.
@@ -25,9 +26,6 @@ namespace Power_Merge.Utilities
 
             try
             {
-                // The returned flag is always false, because CheckForActiveCondition never sets
-                // it.
-                bool isCondAdd = CheckForActiveCondition(ref fetchXML);
                 string nameAttr = "";
                 bool isCondExists = false;
                 bool isCondStateExists = false;
@@ -380,7 +378,7 @@ namespace Power_Merge.Utilities
                 }
                 // The rewritten document is written back only on success. On an exception the
                 // caller's string is left unchanged.
-                fetchXML = document.ToString().Replace('"', '\'');
+                fetchXML = document.ToString().Replace("'", "&apos;").Replace('"', '\'');
             }
             catch (Exception ex)
             {

@@ -52,10 +52,10 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
         /// <summary>
         /// The empty setters exist only because DataContract serialization needs a set accessor.
         /// Incoming values are dropped, and the backing fields are filled only from the query
-        /// parameters inside Execute.
+        /// parameters inside Execute. BatchSize alone keeps the value, which the count methods set.
         /// </summary>
         [DataMember]
-        public int BatchSize { get { return _BatchSize; } set { ;} }
+        public int BatchSize { get { return _BatchSize; } set { _BatchSize = value; } }
 
         [DataMember]
         public int MergeCount { get { return _MergeCount; } set { ;} }
@@ -127,10 +127,10 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
         #endregion
 
         /// <summary>
-        /// Static, so one list is shared by every instance in the same process. It carries the
-        /// primary record (element 0) from one page to the next until it is replaced or cleared.
+        /// Carries the primary record (element 0) from one page to the next through the client,
+        /// which sends it back as PreviousPageRecords, until it is replaced or cleared.
         /// </summary>
-        static List<MergeModel> _PrevPageRecords = new List<MergeModel>();
+        List<MergeModel> _PrevPageRecords = new List<MergeModel>();
         [DataMember]
         public List<MergeModel> PrevPageRecords { get { return _PrevPageRecords; } set { ;} }
 
@@ -239,7 +239,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                     if (!string.IsNullOrWhiteSpace(Parameters.PageNumber)) PageNumber = int.Parse(Parameters.PageNumber);
 
                     // Previous-page records are replaced only when the client sends a non-empty
-                    // list. Otherwise the static list from the last call is kept.
+                    // list. Otherwise the list starts empty.
                     if (Parameters.PreviousPageRecords != null && Parameters.PreviousPageRecords.Count > 0)
                     {
                         _PrevPageRecords = Parameters.PreviousPageRecords;
@@ -1256,7 +1256,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 
                 res.AccountName = e.AccountName;
 
-                res.State_Code = e.Email;
+                res.State_Code = e.State_Code;
 
                 res.CompanyName = e.CompanyName;
 
@@ -1325,7 +1325,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                         }
                     }
                     break;
-                case ("Microsoft.Xrm.Sdk.Guid"):
+                case ("System.Guid"):
                     Guid guidValue = Guid.Empty;
                     if (Guid.TryParse(value, out guidValue))
                     {
@@ -2181,18 +2181,20 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 
                     // When no top-level condition tests statecode, the active-records condition is
                     // appended to every filter under every entity, including linked entities and
-                    // nested filters.
+                    // nested filters. An "or" filter is wrapped in an "and" filter with the
+                    // condition instead, as a condition inside it would only widen it.
                     if (!isConditionStart && !isAddConditionExp)
                     {
                         foreach (XElement entity in docFetch.Descendants("entity"))
                         {
-                            foreach (XElement filter in entity.Descendants("filter"))
+                            foreach (XElement filter in entity.Descendants("filter").ToList())
                             {
                                 XElement condition = new XElement("condition");
                                 condition.Add(new XAttribute("attribute", "statecode"));
                                 condition.Add(new XAttribute("operator", "eq"));
                                 condition.Add(new XAttribute("value", "0"));
-                                filter.Add(condition);
+                                if ((string)filter.Attribute("type") == "or") filter.ReplaceWith(new XElement("filter", new XAttribute("type", "and"), filter, condition));
+                                else filter.Add(condition);
                                 isAddConditionExp = true;
                             }
                         }
@@ -2214,9 +2216,8 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                     }
                 }
                 // Double quotes are turned into single quotes so that later string replacements
-                // written with single quotes match. A value containing a single quote would break
-                // this output.
-                FetchXml = docFetch.ToString().Replace('"', '\'');
+                // written with single quotes match. Single quotes in values are escaped first.
+                FetchXml = docFetch.ToString().Replace("'", "&apos;").Replace('"', '\'');
             }
             catch (Exception ex)
             {
