@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using TelriNia.Xrm.Common.PowerMergeExtension;
 
 namespace Power_Merge.Utilities
 {
@@ -13,12 +14,12 @@ namespace Power_Merge.Utilities
         ///<param name="fetchXML">Fetch XML</param>
         ///<param name="entityname">Entity Name</param>
         /// <returns>Fetch Xml</returns>
-        public static string AddPaggingInformation(string fetchXML, int pageNumber, int pageSize, string entityname, string cookie, bool IsEmailChecked, bool IsFirstNameChecked, bool IsLastNameChecked, bool IsAccountNameChecked, List<TelriNia.Xrm.Common.PowerMergeExtension.AttributeMetaInfo> attributes, int mergeOption)
+        public static string AddPaggingInformation(string fetchXML, int pageNumber, int pageSize, string entityname, string cookie, bool IsEmailChecked, bool IsFirstNameChecked, bool IsLastNameChecked, bool IsAccountNameChecked, List<AttributeMetaInfo> attributes, int mergeOption)
         {
-            // The returned flag is always false, because CheckForActiveCondition never sets it.
-            // The document is parsed from the string that call rewrites. A parse failure here is
-            // thrown unwrapped because it happens outside the try block.
-            bool isCondAdd = CheckForActiveCondition(ref fetchXML);
+            // CheckForActiveCondition's flag is always false, so it is not read. The document is
+            // parsed from the string that call rewrites. A parse failure here is thrown unwrapped
+            // because it happens outside the try block.
+            CheckForActiveCondition(ref fetchXML);
             XDocument document = XDocument.Parse(fetchXML);
             // XAttribute.Add throws if the root already has a "column" attribute, so the incoming
             // fetch XML must not carry one.
@@ -49,17 +50,17 @@ namespace Power_Merge.Utilities
                 }                
                
                 // get all entities
-                foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+                foreach (var entity in document.Descendants(EntityHelper.Entity))
                 {
                     // check for entity has attributes
                     if (entity.HasAttributes)
                         nameAttr = entity.Attribute("name").Value;
                     // Each fetch attribute element must have a "name" attribute, or the Value read
                     // on the next line throws.
-                    foreach (var attirbuteNode in entity.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchAttribute))
+                    foreach (var attirbuteNode in entity.Descendants(EntityHelper.FetchAttribute))
                     {
                         // Once the state field is found, the scan for this entity stops.
-                        if (attirbuteNode.Attribute("name").Value.ToString() == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code)
+                        if (attirbuteNode.Attribute("name").Value == EntityHelper.fn_State_Code)
                         {
                             isCondStateExists = true;
                             break;
@@ -69,17 +70,17 @@ namespace Power_Merge.Utilities
                     // lists the state field, the later entities do not get it added.
                     if (!isCondStateExists)
                     {
-                        var newFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchAttribute);
-                        newFetchCond.Add(new XAttribute("name", TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
-                        entity.Add(newFetchCond);
+                        var newFetchAttribute = new XElement(EntityHelper.FetchAttribute);
+                        newFetchAttribute.Add(new XAttribute("name", EntityHelper.fn_State_Code));
+                        entity.Add(newFetchAttribute);
                     }
                     // One fetch attribute is appended per selected attribute, in list order.
                     // Duplicates in the list produce duplicate elements.
                     foreach (var attr in attributes)
                     {
-                        var newFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchAttribute);
-                        newFetchCond.Add(new XAttribute("name", attr.attributename));
-                        entity.Add(newFetchCond);
+                        var newFetchAttribute = new XElement(EntityHelper.FetchAttribute);
+                        newFetchAttribute.Add(new XAttribute("name", attr.attributename));
+                        entity.Add(newFetchAttribute);
                     }
 
                     // Email
@@ -88,7 +89,7 @@ namespace Power_Merge.Utilities
                         // create a new filter and email attribute
                         var filter = new XElement("filter");
                         filter.Add(new XAttribute("isquickfindfields", false));
-                        filter.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_Email));
+                        filter.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_Email));
                         entity.Add(filter);
                         isCondExists = true;
                     }
@@ -99,7 +100,7 @@ namespace Power_Merge.Utilities
                         // create a new filter and first name attribute
                         var filter = new XElement("filter");
                         filter.Add(new XAttribute("isquickfindfields", false));
-                        filter.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_First_Name));
+                        filter.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_First_Name));
                         entity.Add(filter);
                         isCondExists = true;
                     }
@@ -110,7 +111,7 @@ namespace Power_Merge.Utilities
                         // create a new filter and last name attribute
                         var filter = new XElement("filter");
                         filter.Add(new XAttribute("isquickfindfields", false));
-                        filter.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_Last_Name));
+                        filter.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_Last_Name));
                         entity.Add(filter);
                         isCondExists = true;
                     }
@@ -123,16 +124,16 @@ namespace Power_Merge.Utilities
                         filter.Add(new XAttribute("isquickfindfields", false));
                         // nameAttr comes from the most recent entity that had any attributes. That
                         // entity must carry a "name" attribute, or reading it throws.
-                        if (nameAttr == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.EntityLead)
+                        if (nameAttr == EntityHelper.EntityLead)
                         {
-                            filter.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_CompanyName));
+                            filter.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_CompanyName));
                         }
                         else
                         {
                             // This branch uses the entityname parameter rather than the node's own
                             // name. For the account entity the parent account field is used, and
                             // every other entity uses the account name field.
-                            filter.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, entityname == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.EntityAccount ? TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_ParentAccountName : TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_AccountName));
+                            filter.Add(new XAttribute(EntityHelper.Attribute, entityname == EntityHelper.EntityAccount ? EntityHelper.fn_ParentAccountName : EntityHelper.fn_AccountName));
                         }
                         entity.Add(filter);
                         isCondExists = true;
@@ -151,38 +152,38 @@ namespace Power_Merge.Utilities
                         }
                         var filter = new XElement("filter");
                         filter.Add(new XAttribute("isquickfindfields", value));
-                        filter.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_Contact_Person_Custom));
+                        filter.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_Contact_Person_Custom));
                         entity.Add(filter);
                     }
                 }
 
                 // This test sees only the filters added above, since all original filters were
                 // removed earlier.
-                if (document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter).Any())
+                if (document.Descendants(EntityHelper.Filter).Any())
                 {
                     bool isStateCondExists = false;
 
-                    foreach (var filter in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter))
+                    foreach (var filter in document.Descendants(EntityHelper.Filter))
                     {
                         if (filter.HasElements)
                         {
                             // Only the first nested filter of each filter is inspected. The else
                             // branch below is reached only when there is no nested filter and a
                             // direct condition exists.
-                            if (filter.Element(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter) != null)
+                            if (filter.Element(EntityHelper.Filter) != null)
                             {
-                                var innerFilters = filter.Element(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter);
-                                foreach (var condEle in innerFilters.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition))
+                                var innerFilters = filter.Element(EntityHelper.Filter);
+                                foreach (var condEle in innerFilters.Descendants(EntityHelper.FetchCondition))
                                 {
                                     if (condEle != null)
                                     {
                                         // A condition counts only when it has both the attribute
                                         // and the value set. A state condition without a value is
                                         // treated as absent.
-                                        if (condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute) != null && condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value) != null)
+                                        if (condEle.Attribute(EntityHelper.Attribute) != null && condEle.Attribute(EntityHelper.Value) != null)
                                         {
-                                            var attributeName = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute).Value;
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
+                                            var attributeName = condEle.Attribute(EntityHelper.Attribute).Value;
+                                            if (attributeName.Equals(EntityHelper.fn_State_Code))
                                             {
                                                 isStateCondExists = true;
                                                 // This break leaves only the inner loop. The outer
@@ -193,17 +194,16 @@ namespace Power_Merge.Utilities
                                     }
                                 }
                             }
-                            else if (filter.Element(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition) != null)
+                            else if (filter.Element(EntityHelper.FetchCondition) != null)
                             {
-                                foreach (var condition in filter.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition))
+                                foreach (var condEle in filter.Descendants(EntityHelper.FetchCondition))
                                 {
-                                    var condEle = condition;
                                     if (condEle != null)
                                     {
-                                        if (condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute) != null && condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value) != null)
+                                        if (condEle.Attribute(EntityHelper.Attribute) != null && condEle.Attribute(EntityHelper.Value) != null)
                                         {
-                                            var attributeName = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute).Value;
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
+                                            var attributeName = condEle.Attribute(EntityHelper.Attribute).Value;
+                                            if (attributeName.Equals(EntityHelper.fn_State_Code))
                                             {
                                                 isStateCondExists = true;
                                                 break;
@@ -220,14 +220,14 @@ namespace Power_Merge.Utilities
                     // state conditions, 6 in total.
                     if (!isStateCondExists)
                     {
-                        foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+                        foreach (var entity in document.Descendants(EntityHelper.Entity))
                         {
-                            foreach (var filter in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter))
+                            foreach (var filter in document.Descendants(EntityHelper.Filter))
                             {
-                                var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
+                                var updateFetchCond = new XElement(EntityHelper.FetchCondition);
+                                updateFetchCond.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_State_Code));
+                                updateFetchCond.Add(new XAttribute(EntityHelper.Operator, EntityHelper.Operator_Equal));
+                                updateFetchCond.Add(new XAttribute(EntityHelper.Value, EntityHelper.Operator_false));
                                 filter.Add(updateFetchCond);
                             }
                         }
@@ -238,14 +238,14 @@ namespace Power_Merge.Utilities
                 {
                     // When there are no filters at all, each entity gets a new "and" filter
                     // holding a single state condition.
-                    foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+                    foreach (var entity in document.Descendants(EntityHelper.Entity))
                     {
-                        var innerFilters = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter);
-                        innerFilters.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Type, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.And));
-                        var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
+                        var innerFilters = new XElement(EntityHelper.Filter);
+                        innerFilters.Add(new XAttribute(EntityHelper.Type, EntityHelper.And));
+                        var updateFetchCond = new XElement(EntityHelper.FetchCondition);
+                        updateFetchCond.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_State_Code));
+                        updateFetchCond.Add(new XAttribute(EntityHelper.Operator, EntityHelper.Operator_Equal));
+                        updateFetchCond.Add(new XAttribute(EntityHelper.Value, EntityHelper.Operator_false));
                         innerFilters.Add(updateFetchCond);
                         entity.Add(innerFilters);
                     }
@@ -273,35 +273,35 @@ namespace Power_Merge.Utilities
             try
             {
                 XDocument document = XDocument.Parse(fetchXML);
-                if (document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter).Any())
+                if (document.Descendants(EntityHelper.Filter).Any())
                 {
-                    foreach (var filter in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter))
+                    foreach (var filter in document.Descendants(EntityHelper.Filter))
                     {
                         if (filter.HasElements)
                         {
                             // Check for any inner filters
-                            if (filter.Element(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter) != null)
+                            if (filter.Element(EntityHelper.Filter) != null)
                             {
-                                var innerFilters = filter.Element(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter);
-                                foreach (var condExp in innerFilters.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition))
+                                var innerFilters = filter.Element(EntityHelper.Filter);
+                                foreach (var condExp in innerFilters.Descendants(EntityHelper.FetchCondition))
                                 {
                                     if (innerFilters != null)
                                     {
                                         // The operator is required here along with the attribute
                                         // and the value, unlike the check in the else branch.
-                                        if (condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute) != null && condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value) != null && condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator) != null)
+                                        if (condExp.Attribute(EntityHelper.Attribute) != null && condExp.Attribute(EntityHelper.Value) != null && condExp.Attribute(EntityHelper.Operator) != null)
                                         {
-                                            var attributeName = condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute).Value;
-                                            var attValue = condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value).Value;
-                                            var conditionOperator = condExp.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator).Value;
+                                            var attributeName = condExp.Attribute(EntityHelper.Attribute).Value;
+                                            var attValue = condExp.Attribute(EntityHelper.Value).Value;
+                                            var conditionOperator = condExp.Attribute(EntityHelper.Operator).Value;
 
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
+                                            if (attributeName.Equals(EntityHelper.fn_State_Code))
                                             {
                                                 // isConditionExist is set for any state condition,
                                                 // active or not. When it is set, no further
                                                 // condition is added below.
-                                                if ((conditionOperator == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal && attValue.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_0)) ||
-                                                    (conditionOperator == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_NotEqual && attValue.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_1)))
+                                                if ((conditionOperator == EntityHelper.Operator_Equal && attValue.Equals(EntityHelper.fn_0)) ||
+                                                    (conditionOperator == EntityHelper.Operator_NotEqual && attValue.Equals(EntityHelper.fn_1)))
                                                     isfetchCondAdded = true;
                                                 isConditionExist = true;
                                                 break;
@@ -312,23 +312,22 @@ namespace Power_Merge.Utilities
                             }
                             else
                             {
-                                foreach (var condExp in filter.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition))
+                                foreach (var condEle in filter.Descendants(EntityHelper.FetchCondition))
                                 {
-                                    var condEle = condExp;
                                     if (condEle != null)
                                     {
-                                        if (condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute) != null && condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value) != null)
+                                        if (condEle.Attribute(EntityHelper.Attribute) != null && condEle.Attribute(EntityHelper.Value) != null)
                                         {
-                                            var attributeName = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute).Value;
-                                            var attributeValue = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value).Value;
+                                            var attributeName = condEle.Attribute(EntityHelper.Attribute).Value;
+                                            var attributeValue = condEle.Attribute(EntityHelper.Value).Value;
                                             // The operator is read without a null check, because
                                             // only the attribute and the value were tested above.
-                                            var conditionOperator = condEle.Attribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator).Value;
+                                            var conditionOperator = condEle.Attribute(EntityHelper.Operator).Value;
 
-                                            if (attributeName.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code))
+                                            if (attributeName.Equals(EntityHelper.fn_State_Code))
                                             {
-                                                if ((conditionOperator == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal && attributeValue.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_0)) ||
-                                                    (conditionOperator == TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_NotEqual && attributeValue.Equals(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_1)))
+                                                if ((conditionOperator == EntityHelper.Operator_Equal && attributeValue.Equals(EntityHelper.fn_0)) ||
+                                                    (conditionOperator == EntityHelper.Operator_NotEqual && attributeValue.Equals(EntityHelper.fn_1)))
                                                     isfetchCondAdded = true;
                                                 // Unlike the nested-filter branch, this path does
                                                 // not set isConditionExist. A non-active state
@@ -347,14 +346,14 @@ namespace Power_Merge.Utilities
                     // added once per filter beneath that entity.
                     if (!isConditionExist && !isfetchCondAdded)
                     {
-                        foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+                        foreach (var entity in document.Descendants(EntityHelper.Entity))
                         {
-                            foreach (var filter in entity.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter))
+                            foreach (var filter in entity.Descendants(EntityHelper.Filter))
                             {
-                                var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
-                                updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
+                                var updateFetchCond = new XElement(EntityHelper.FetchCondition);
+                                updateFetchCond.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_State_Code));
+                                updateFetchCond.Add(new XAttribute(EntityHelper.Operator, EntityHelper.Operator_Equal));
+                                updateFetchCond.Add(new XAttribute(EntityHelper.Value, EntityHelper.Operator_false));
                                 filter.Add(updateFetchCond);
                                 isfetchCondAdded = true;
                             }
@@ -363,14 +362,14 @@ namespace Power_Merge.Utilities
                 }
                 else
                 {
-                    foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+                    foreach (var entity in document.Descendants(EntityHelper.Entity))
                     {
-                        var innerFilters = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Filter);
-                        innerFilters.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Type, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.And));
-                        var updateFetchCond = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchCondition);
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Attribute, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.fn_State_Code));
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_Equal));
-                        updateFetchCond.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Value, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Operator_false));
+                        var innerFilters = new XElement(EntityHelper.Filter);
+                        innerFilters.Add(new XAttribute(EntityHelper.Type, EntityHelper.And));
+                        var updateFetchCond = new XElement(EntityHelper.FetchCondition);
+                        updateFetchCond.Add(new XAttribute(EntityHelper.Attribute, EntityHelper.fn_State_Code));
+                        updateFetchCond.Add(new XAttribute(EntityHelper.Operator, EntityHelper.Operator_Equal));
+                        updateFetchCond.Add(new XAttribute(EntityHelper.Value, EntityHelper.Operator_false));
                         innerFilters.Add(updateFetchCond);
                         entity.Add(innerFilters);
                         isfetchCondAdded = true;
@@ -403,12 +402,12 @@ namespace Power_Merge.Utilities
 
             bool status = false;
 
-            foreach (var filter in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+            foreach (var entity in document.Descendants(EntityHelper.Entity))
             {
                 // The break right after Remove is required, because removing the element in the
                 // middle of the live Descendants walk would otherwise leave the iteration
                 // unreliable.
-                foreach (var filterElement in filter.Descendants("filter"))
+                foreach (var filterElement in entity.Descendants("filter"))
                 {
                     filterElement.Remove();
                     status = true;
@@ -417,7 +416,7 @@ namespace Power_Merge.Utilities
 
                 // The Remove extension on a sequence takes a snapshot first, so removing every
                 // match at once is allowed here.
-                filter.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchAttribute).Remove();
+                entity.Descendants(EntityHelper.FetchAttribute).Remove();
                 if (status)
                 {
                     break;
@@ -447,12 +446,12 @@ namespace Power_Merge.Utilities
 
             // The alias is the entity name followed by EntityHelper.Count, e.g. "contact" plus
             // that suffix.
-            string alias = entityName + TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Count;
+            string alias = entityName + EntityHelper.Count;
 
             // remove the attributes and the first filter
-            foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+            foreach (var entity in document.Descendants(EntityHelper.Entity))
             {
-                entity.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchAttribute).Remove();
+                entity.Descendants(EntityHelper.FetchAttribute).Remove();
                 // Only the first filter of each entity is removed, and the break stops the live
                 // enumeration right after the removal. Any later filters stay and still restrict
                 // the count.
@@ -465,12 +464,12 @@ namespace Power_Merge.Utilities
 
             // This is a second pass, so the count attribute is added only after all the old
             // attributes are gone and is not removed with them.
-            foreach (var entity in document.Descendants(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Entity))
+            foreach (var entity in document.Descendants(EntityHelper.Entity))
             {
-                var newFetchAttribute = new XElement(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.FetchAttribute);
+                var newFetchAttribute = new XElement(EntityHelper.FetchAttribute);
                 newFetchAttribute.Add(new XAttribute("name", alias));
-                newFetchAttribute.Add(new XAttribute(TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Alias, TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Count));
-                newFetchAttribute.Add(new XAttribute("aggregate", TelriNia.Xrm.Common.PowerMergeExtension.EntityHelper.Count));
+                newFetchAttribute.Add(new XAttribute(EntityHelper.Alias, EntityHelper.Count));
+                newFetchAttribute.Add(new XAttribute("aggregate", EntityHelper.Count));
 
                 entity.Add(newFetchAttribute);
             }
