@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace TelriNia.Xrm.Common.SolutionCleanup
 {
     /// <summary>
@@ -8,63 +6,17 @@ namespace TelriNia.Xrm.Common.SolutionCleanup
     /// </summary>
     public class CleanUpExtensionConfig
     {
-        /// <summary>
-        /// Hidden from the debugger so that watch windows list only the public properties, not each
-        /// value twice.
-        /// </summary>
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string _powerPackName;
+        public string powerPackName { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string _entityName;
+        public string entityName { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string _entityIdField;
+        public string entityIdField { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string _nameField;
+        public string nameField { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string _valueField;
+        public string valueField { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string _cleanupExtensionMessage;
-
-        public string powerPackName 
-		{ 
-			get => _powerPackName; 
-			set => _powerPackName = value; 
-		} 
-
-        public string entityName 
-		{ 
-			get => _entityName; 
-			set => _entityName = value; 
-		} 
-
-        public string entityIdField 
-		{ 
-			get => _entityIdField; 
-			set => _entityIdField = value; 
-		} 
-
-        public string nameField 
-		{ 
-			get => _nameField; 
-			set => _nameField = value; 
-		} 
-
-        public string valueField 
-		{ 
-			get => _valueField; 
-			set => _valueField = value; 
-		} 
-
-        public string cleanupExtensionMessage 
-		{ 
-			get => _cleanupExtensionMessage; 
-			set => _cleanupExtensionMessage = value; 
-		} 
+        public string cleanupExtensionMessage { get; set; }
 
     }
 }
