@@ -1,5 +1,12 @@
 #pragma warning disable CS1591
 
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Metadata;
+
 namespace TelriNia.Xrm.Common.PowerMergeExtension
 {
 	
@@ -280,13 +287,13 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 		
 		public string State_Code { get; set; }
 		
-		public global::Microsoft.Xrm.Sdk.EntityReference Parent_Customer { get; set; }
+		public EntityReference Parent_Customer { get; set; }
 		
 		/// <summary>
 		/// Holds raw attribute values as objects; MergeModel carries them as KeyValuePairs with
 		/// string values.
 		/// </summary>
-		public global::System.Collections.Generic.List<global::System.Collections.Generic.KeyValuePair<string, object>> attributeCollection { get; set; }
+		public List<KeyValuePair<string, object>> attributeCollection { get; set; }
 	}
 	
 	public class AttributeMetaInfo
@@ -301,14 +308,14 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 		/// <summary>
 		/// Nullable because a type code may be absent for an attribute.
 		/// </summary>
-		public global::System.Nullable<global::Microsoft.Xrm.Sdk.Metadata.AttributeTypeCode> attributetype { get; set; }
+		public AttributeTypeCode? attributetype { get; set; }
 	}
 	
 	/// <summary>
 	/// Wire payload for a merge. Only members marked DataMember are serialized, so a new property
 	/// needs the attribute to travel.
 	/// </summary>
-	[global::System.Runtime.Serialization.DataContractAttribute()]
+	[DataContract]
 	public class MergeModel
 	{
 		
@@ -316,46 +323,46 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 		{
 		}
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public System.Guid Primary_Id { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string First_Name { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string Last_Name { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string Email { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string CompanyName { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string AccountName { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string State_Code { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public EntRefrence Parent_Customer { get; set; }
 		
 		/// <summary>
 		/// Carries the entity logical name explicitly, since the payload has no Entity object to
 		/// take it from.
 		/// </summary>
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string EntityName { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
-		public global::System.Collections.Generic.List<KeyValuePairs> attributeCollection { get; set; }
+		[DataMember]
+		public List<KeyValuePairs> attributeCollection { get; set; }
 	}
 	
 	/// <summary>
 	/// Serializable form of an entity reference; Id is a string so the contract does not depend on
 	/// Guid formatting.
 	/// </summary>
-	[global::System.Runtime.Serialization.DataContractAttribute()]
+	[DataContract]
 	public class EntRefrence
 	{
 		
@@ -363,10 +370,10 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 		{
 		}
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string Id { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string LogicalName { get; set; }
 	}
 	
@@ -374,7 +381,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 	/// One attribute in the merge payload. Value is already text; EntityRefrence is set when the
 	/// attribute is a lookup.
 	/// </summary>
-	[global::System.Runtime.Serialization.DataContractAttribute()]
+	[DataContract]
 	public class KeyValuePairs
 	{
 		
@@ -382,16 +389,16 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 		{
 		}
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string Key { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string Value { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public string Type { get; set; }
 		
-		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		[DataMember]
 		public EntRefrence EntityRefrence { get; set; }
 	}
 	
@@ -485,84 +492,67 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
 		/// <summary>
 		/// Returns display text for an attribute value, or null when the value is null. Formatted
 		/// text from the entity wins, except for Money and int, which use their raw value so
-		/// numbers are not returned in formatted form. Throws if pstrEntity is null and the value
+		/// numbers are not returned in formatted form. Throws if pobjEntity is null and the value
 		/// is neither Money nor int.
 		/// </summary>
-		public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, global::Microsoft.Xrm.Sdk.Entity pstrEntity)
+		public static string GetAttributeValue(object pobjAttributeValue, string pstrAttributeName, Entity pobjEntity)
 		{
 			string strReturnStringValue = null;
-			if ((pobjAttributeValue != null))
+			if (pobjAttributeValue != null)
 			{
-				global::System.Type pobjValueType = pobjAttributeValue.GetType();
-				if ((pobjValueType != typeof(global::Microsoft.Xrm.Sdk.Money)))
+				Type pobjValueType = pobjAttributeValue.GetType();
+				if (pobjValueType != typeof(Money))
 				{
-					if ((pobjValueType != typeof(int)))
+					if (pobjValueType != typeof(int))
 					{
 						// FirstOrDefault on KeyValuePair gives a default pair with a null Value
 						// when the name is absent, which the next check treats as no formatted
 						// value.
-						global::System.Collections.Generic.KeyValuePair<string, string> formattedRecord = global::System.Linq.Enumerable.FirstOrDefault<global::System.Collections.Generic.KeyValuePair<string, string>>(global::System.Linq.Enumerable.Where<global::System.Collections.Generic.KeyValuePair<string, string>>(pstrEntity.FormattedValues, formattedValue => formattedValue.Key == pstrAttributeName));
+						KeyValuePair<string, string> formattedRecord = pobjEntity.FormattedValues.Where(formattedValue => formattedValue.Key == pstrAttributeName).FirstOrDefault();
 						// Blank formatted text is ignored so the raw value is used instead of an
 						// empty string.
-						if ((string.IsNullOrWhiteSpace(formattedRecord.Value) != true))
+						if (!string.IsNullOrWhiteSpace(formattedRecord.Value))
 						{
 							strReturnStringValue = formattedRecord.Value;
 						}
 					}
 				}
-				if ((strReturnStringValue == null))
+				if (strReturnStringValue == null)
 				{
-					string _temp;
 					// Primitive types such as string, int, decimal, DateTime and bool take this
 					// branch; only class types like the SDK wrappers fall through. Because int is
 					// primitive, the int case further down is never reached.
-					if ((System.Convert.GetTypeCode(pobjAttributeValue) != System.TypeCode.Object))
+					if (Convert.GetTypeCode(pobjAttributeValue) != TypeCode.Object)
 					{
-						_temp = System.Convert.ToString(pobjAttributeValue);
+						strReturnStringValue = Convert.ToString(pobjAttributeValue);
+					}
+					else if (pobjValueType == typeof(EntityReference))
+					{
+						// Uses the reference's Name, so the result is null when the reference
+						// has no name set.
+						strReturnStringValue = ((EntityReference)pobjAttributeValue).Name;
+					}
+					else if (pobjValueType == typeof(Money))
+					{
+						strReturnStringValue = Convert.ToString(((Money)pobjAttributeValue).Value);
+					}
+					else if (pobjValueType == typeof(OptionSetValue))
+					{
+						strReturnStringValue = Convert.ToString(((OptionSetValue)pobjAttributeValue).Value);
+					}
+					else if (pobjValueType == typeof(AliasedValue))
+					{
+						// Throws if the aliased value itself is null.
+						strReturnStringValue = ((AliasedValue)pobjAttributeValue).Value.ToString();
+					}
+					else if (pobjValueType == typeof(int))
+					{
+						strReturnStringValue = Convert.ToString((int)pobjAttributeValue);
 					}
 					else
 					{
-						if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.EntityReference)))
-						{
-							// Uses the reference's Name, so the result is null when the reference
-							// has no name set.
-							_temp = ((global::Microsoft.Xrm.Sdk.EntityReference)(pobjAttributeValue)).Name;
-						}
-						else
-						{
-							if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.Money)))
-							{
-								_temp = System.Convert.ToString(((global::Microsoft.Xrm.Sdk.Money)(pobjAttributeValue)).Value);
-							}
-							else
-							{
-								if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.OptionSetValue)))
-								{
-									_temp = System.Convert.ToString(((global::Microsoft.Xrm.Sdk.OptionSetValue)(pobjAttributeValue)).Value);
-								}
-								else
-								{
-									if ((pobjValueType == typeof(global::Microsoft.Xrm.Sdk.AliasedValue)))
-									{
-										// Throws if the aliased value itself is null.
-										_temp = ((global::Microsoft.Xrm.Sdk.AliasedValue)(pobjAttributeValue)).Value.ToString();
-									}
-									else
-									{
-										if ((pobjValueType == typeof(int)))
-										{
-											_temp = System.Convert.ToString(((int)(pobjAttributeValue)));
-										}
-										else
-										{
-											_temp = pobjAttributeValue.ToString();
-										}
-									}
-								}
-							}
-						}
+						strReturnStringValue = pobjAttributeValue.ToString();
 					}
-					strReturnStringValue = _temp;
 				}
 			}
 			return strReturnStringValue;
