@@ -429,7 +429,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
         /// </summary>
         void CallRetriveMultipleRequestMergeAll(string FetchXml, string EntityName,int pageNumber, string character, IOrganizationService service)
         {
-            string LogicalName = null;
+            string pagingCookie = null;
             _RecordCounter = 0;
             try
             {
@@ -449,7 +449,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                 // Batch size has to be settled before xmlBuilder and AddPaggingInformation use it.
                 if (!string.IsNullOrWhiteSpace(_ClientUrl)) SetBachSize(_ClientUrl);
 
-                LogicalName = _PageCookie;
+                pagingCookie = _PageCookie;
                 _Character = character;
 
                 // _FetchXML keeps the view query with paging attributes for the client. The
@@ -458,7 +458,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                 // Fills AttributeMetadataCache, which AddPaggingInformation receives. It must run
                 // before that call.
                 GetMetadataAttributes(EntityName, service);
-                FetchXml = Power_Merge.Utilities.XMLUtility.AddPaggingInformation(FetchXml, pageNumber, BatchSize, EntityName, LogicalName, _IsEmailChecked, _IsFirstNameChecked, _IsLastNameChecked, _IsAccountNameChecked, AttributeMetadataCache, _MergeOption);
+                FetchXml = Power_Merge.Utilities.XMLUtility.AddPaggingInformation(FetchXml, pageNumber, BatchSize, EntityName, pagingCookie, _IsEmailChecked, _IsFirstNameChecked, _IsLastNameChecked, _IsAccountNameChecked, AttributeMetadataCache, _MergeOption);
                 _ErrorMessageex = _BatchSize.ToString();
 
                 // Removed both before and after CallXMLAppend, because re-serializing the
@@ -466,7 +466,7 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                 FetchXml = FetchXml.Replace(" no-lock='true'", string.Empty);
                 FetchXml = CallXMLAppend(EntityName, FetchXml, character);
                 FetchXml = FetchXml.Replace(" no-lock='true'", string.Empty);
-                List<Entity> list = CallRetreivemultiple(FetchXml, pageNumber, LogicalName, BatchSize, service);
+                List<Entity> list = CallRetreivemultiple(FetchXml, pageNumber, pagingCookie, BatchSize, service);
                 if (list != null && list.Count > 0) FetchforPrimary(EntityName, pageNumber, service, list);
             }
             catch (System.ServiceModel.FaultException<Microsoft.Xrm.Sdk.OrganizationServiceFault> e)
@@ -1098,16 +1098,16 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
             {
                 XmlAttribute cookieAttr = FetchDocument.CreateAttribute("paging-cookie");
                 cookieAttr.Value = PagingCookie;
-                XmlAttribute insertedPagingCookieAttr = Atts.Append(cookieAttr);
+                Atts.Append(cookieAttr);
             }
 
             XmlAttribute pageAttr = FetchDocument.CreateAttribute("page");
             pageAttr.Value = System.Convert.ToString(PageNumber);
-            XmlAttribute insertedPageAttr = Atts.Append(pageAttr);
+            Atts.Append(pageAttr);
 
             XmlAttribute countAttr = FetchDocument.CreateAttribute("count");
             countAttr.Value = System.Convert.ToString(NumberOfRecords);
-            XmlAttribute insertedCountAttr = Atts.Append(countAttr);
+            Atts.Append(countAttr);
 
             StringBuilder sb = new StringBuilder(1024);
             StringWriter stringWriter = new StringWriter(sb);
@@ -1462,10 +1462,10 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
         {
             int MergeResponse = 0;
             List<Entity> results = new List<Entity>();
-            int RecordCount = -1;
+            int primaryStateCode = -1;
             Entity PrimaryRecord = null;
             int x = 0;
-            int errorCount = -1;
+            int stateCode = -1;
             StringBuilder sb = new StringBuilder(" ");
             MergeErrorCount = 0;
             try
@@ -1488,8 +1488,8 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                     {
                         // Only active records (statecode 0) take part. A record in another state
                         // is skipped without advancing MergeResponse.
-                        errorCount = ((OptionSetValue)lst.Attributes["statecode"]).Value;
-                        if (!errorCount.Equals(0)) continue;
+                        stateCode = ((OptionSetValue)lst.Attributes["statecode"]).Value;
+                        if (!stateCode.Equals(0)) continue;
 
                         if (MergeResponse.Equals(1) && !(_PrevPageRecords.Count > 0))
                         {
@@ -1523,10 +1523,10 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
                                     
                                     if (!PrimaryRecord.Id.Equals(secondaryRecord.Id))
                                     {
-                                        if (PrimaryRecord.Attributes.Contains("statecode")) RecordCount = ((OptionSetValue)PrimaryRecord.Attributes["statecode"]).Value;
+                                        if (PrimaryRecord.Attributes.Contains("statecode")) primaryStateCode = ((OptionSetValue)PrimaryRecord.Attributes["statecode"]).Value;
                                         // An inactive primary cannot receive merges. The carried
                                         // list is cleared so the next page chooses a new primary.
-                                        if (!RecordCount.Equals(0)) { _PrevPageRecords = new List<MergeModel>(); continue;}
+                                        if (!primaryStateCode.Equals(0)) { _PrevPageRecords = new List<MergeModel>(); continue;}
                                         sb.Append(string.Format("sucessfully saved primary record count :{0}" + Environment.NewLine, MergeResponse));
                                         sb.Append(string.Format("Primary : {0}Secondary : {1}" + Environment.NewLine, PrimaryRecord.Id, secondaryRecord.Id));
                                         // x counts successful merges on this page only. A failed
@@ -2283,22 +2283,22 @@ namespace TelriNia.Xrm.Common.PowerMergeExtension
         /// organization fault is treated as a per-record failure. Timeouts, communication errors
         /// and other failures abort the page.
         /// </summary>
-        void MergerecordsHelper(Guid PrimaryRecordGuid, Entity MergeRecordCrm, ref int _MergeCount, IOrganizationService service, string Email)
+        void MergerecordsHelper(Guid PrimaryRecordGuid, Entity MergeRecordCrm, ref int mergeCount, IOrganizationService service, string Email)
         {
             try
             {
-                EntityReference BaseCurrency = new EntityReference();
-                BaseCurrency.Id = PrimaryRecordGuid;
-                BaseCurrency.LogicalName = MergeRecordCrm.LogicalName;
+                EntityReference target = new EntityReference();
+                target.Id = PrimaryRecordGuid;
+                target.LogicalName = MergeRecordCrm.LogicalName;
                 MergeRequest msg = new MergeRequest();
-                msg.Target = BaseCurrency;
+                msg.Target = target;
                 msg.UpdateContent = MergeRecordCrm;
                 msg.SubordinateId = MergeRecordCrm.Id;
                 msg.PerformParentingChecks = false;
-                OrganizationResponse resp = service.Execute(msg);
-                // This ref parameter shadows the field of the same name. It increments the
-                // caller's counter, and the caller copies that into the field.
-                _MergeCount++;
+                service.Execute(msg);
+                // This increments the caller's counter, and the caller copies that into the
+                // _MergeCount field.
+                mergeCount++;
             }
             catch (System.ServiceModel.FaultException<Microsoft.Xrm.Sdk.OrganizationServiceFault> e)
             {
